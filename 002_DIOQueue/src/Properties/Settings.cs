@@ -1,0 +1,7 @@
+namespace DIOQueue.Properties {
+    internal sealed partial class Settings {
+        
+        public Settings() {
+        }
+    }
+}
