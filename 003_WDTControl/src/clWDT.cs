@@ -18,7 +18,7 @@ namespace WDTControl
         private const int F81966D = 0x1502;
         private const int F71869ED = 0x0814;
         private const int F75111 = 0x0300;
-        private const int IT8528E = 0x8508;
+        private const int IT8528E = 0x8528;
         private const int F81768 = 0x1220;
 
         /// <summary>
