@@ -69,7 +69,7 @@ namespace Tests
             {
                 try
                 {
-                    using (TcpClient client = new TcpClient("127.0.0.1", 11000))
+                    using (TcpClient client = new TcpClient("127.0.0.1", 11000) { ReceiveTimeout = 5000 })
                     {
                         NetworkStream stream = client.GetStream();
                         stream.Write(request, 0, request.Length);
@@ -109,6 +109,24 @@ namespace Tests
             Assert.Equal(0, Send(MSG_SET_WDT, WDT_START, 30));
             Assert.Equal(30, Send(MSG_SET_WDT, WDT_COUNT, 0));
             Assert.Equal(0, Send(MSG_SET_WDT, WDT_STOP, 0));
+        }
+
+        [Fact]
+        public void ListenerGoesOnAfterAClientThatClosesOrFails()
+        {
+            Assert.Equal(1, Send(MSG_SET_WDT, WDT_FIND, 0));
+            using (TcpClient client = new TcpClient("127.0.0.1", 11000))
+            {
+            }
+
+            // Module 6 is past the six presets: that connection is closed without a reply.
+            using (TcpClient client = new TcpClient("127.0.0.1", 11000) { ReceiveTimeout = 5000 })
+            {
+                byte[] request = BitConverter.GetBytes(MSG_SET_WDT).Concat(BitConverter.GetBytes(WDT_FIND)).Concat(BitConverter.GetBytes(6)).ToArray();
+                client.GetStream().Write(request, 0, request.Length);
+                Assert.Equal(0, client.GetStream().Read(new byte[4], 0, 4));
+            }
+            Assert.Equal(1, Send(MSG_SET_WDT, WDT_FIND, 0));
         }
 
         [Fact]

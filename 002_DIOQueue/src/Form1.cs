@@ -56,8 +56,6 @@ namespace DIOQueue
 		private void Form1_Load(object sender, EventArgs e)
 		{
 			String sPath=String.Empty;
-			mTcpThread = new Thread(new ThreadStart(StartListening));
-			mTcpThread.Start();
 			sPath = System.IO.Path.GetDirectoryName(Application.ExecutablePath);
 			pDIO = new DIOControl.clDIO();
 			clConfig = new DIOControl.ConfigClass(sPath);
@@ -67,6 +65,7 @@ namespace DIOQueue
 				String str="DIO Can't support this device";
 				MessageBox.Show(str,"Error",MessageBoxButtons.OK);
 				Application.Exit();
+				return;
 			}
 			pWDT = new WDTControl.clWDT(GetConfigPath ());
 			if(pWDT.WDT_Open()==false)
@@ -74,6 +73,7 @@ namespace DIOQueue
 				String str="WDT Can't support this device";
 				MessageBox.Show(str,"Error",MessageBoxButtons.OK);
 				Application.Exit();
+				return;
 			}
 			if(pWDT.cljWDT == null || pWDT.WDT_Find ((int)pWDT.cljWDT.Device) == false)
 			{
@@ -85,11 +85,17 @@ namespace DIOQueue
 					}
 				}
 			}
+			// The listener starts once the devices it serves are open and found.
+			mTcpThread = new Thread(new ThreadStart(StartListening));
+			mTcpThread.Start();
 		}
 
 		private void Form1_FormClosing(object sender, FormClosingEventArgs e)
 		{
-			listener.Close();
+			if(listener!=null)
+			{
+				listener.Close();
+			}
 		}
 
 		private void Form1_Shown(object sender, EventArgs e)
@@ -134,16 +140,28 @@ namespace DIOQueue
 				while (true) 
 				{ 
 					Socket handler = listener.Accept();
+					int iRead;
 
-					// Incoming data from the client.
-					do
-					{ 
-						handler.Receive(bytes);
-					}while(BitConverter.ToUInt16(bytes,0)!= MSG_SET_DIO && BitConverter.ToUInt16(bytes,0)!= MSG_SET_WDT);
-					iReturn=CommonIO(BitConverter.ToInt32(bytes,0),BitConverter.ToInt32(bytes,4),BitConverter.ToInt32(bytes,8));
-					byte[] msg = BitConverter.GetBytes(iReturn);
-					handler.Send(msg);
-					handler.Shutdown(SocketShutdown.Both);
+					// A fault on one connection closes it and the listener goes on.
+					try
+					{
+						// Incoming data from the client, until it sends a command or closes.
+						do
+						{ 
+							iRead=handler.Receive(bytes);
+						}while(iRead>0 && BitConverter.ToUInt16(bytes,0)!= MSG_SET_DIO && BitConverter.ToUInt16(bytes,0)!= MSG_SET_WDT);
+						if(iRead>0)
+						{
+							iReturn=CommonIO(BitConverter.ToInt32(bytes,0),BitConverter.ToInt32(bytes,4),BitConverter.ToInt32(bytes,8));
+							byte[] msg = BitConverter.GetBytes(iReturn);
+							handler.Send(msg);
+						}
+						handler.Shutdown(SocketShutdown.Both);
+					}
+					catch (Exception e)
+					{
+						e.ToString();
+					}
 					handler.Close();
 				} 
 			} 
