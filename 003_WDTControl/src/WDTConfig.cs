@@ -248,14 +248,14 @@ namespace WDTControl
                 // line.
                 if ((sJSON = sr.ReadLine()) != null)
                 {
-                    // A first line without "ProductName" is treated as not a config, and the
-                    // default is written over it.
+                    // A first line without "ProductName", or one that is not valid JSON, is
+                    // treated as not a config, and the default is written over it.
                     if (sJSON.Contains("ProductName"))
                     {
+                        sr.Close();
                         // The loaded object is separate from the presets, so edits to it do not
                         // change cljWDTModule entries.
                         cljWDT = JsonConvert.DeserializeObject<WDTJsonClass>(sJSON);
-                        sr.Close();
                         InterfaceChange();
                     }
                     else
@@ -271,6 +271,11 @@ namespace WDTControl
                 }
             }
             catch (FileNotFoundException ex)
+            {
+                ex.ToString();
+                UseDefaultConfig();
+            }
+            catch (JsonException ex)
             {
                 ex.ToString();
                 UseDefaultConfig();

@@ -352,7 +352,8 @@ namespace WDTControl
             if (iWDTTimer == 4)
             {
                 iWDTTimer = 0;
-                iWDTTimerCount--;
+                // Atomic, so a reload by WDT_Clear on another thread is not written over.
+                System.Threading.Interlocked.Decrement(ref iWDTTimerCount);
             }
         }
         #endregion Private Event
