@@ -20,6 +20,8 @@ namespace Tests
             Assert.Equal(eModule.F75113x32, Saved(sFolder, "DIOConfig.json").Module);
             Assert.Equal(0, config.ModuleNumber());
 
+            config.Select(19);
+            Assert.Same(config.iSubAddressLPC, config.iArraySubAddress);
             config.Select(8);
             config.Save();
             Assert.Equal(eModule.IT8528Ex8, Saved(sFolder, "CONFIG.TXT").Module);

@@ -313,7 +313,7 @@ namespace DIOControl
             ProductName = "FPC-8210",
             Module = eModule.F81966Dx16_GP5GP6GP0,
             Device = eDevice.F81966D,
-            Interface = eInterface.SMbus,
+            Interface = eInterface.LPC,
             Auto = 1,
             Address = 46,
             SubAuto = 0,
@@ -421,6 +421,7 @@ namespace DIOControl
                 }
             }
             ConfigInit();
+            UpdateModuleName();
         }
 
         private string GetLastCode(string _str)
@@ -471,7 +472,16 @@ namespace DIOControl
                     break;
             }
 
-            cljDIO = JsonConvert.DeserializeObject<DIOJsonClass>(sJSON);
+            try
+            {
+                cljDIO = JsonConvert.DeserializeObject<DIOJsonClass>(sJSON);
+            }
+            catch (JsonException ex)
+            {
+                // A file that is not valid JSON is not a config: the default is written over it.
+                ex.ToString();
+                Default();
+            }
             InterfaceChange();
         }
 
