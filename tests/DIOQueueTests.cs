@@ -62,9 +62,14 @@ namespace Tests
             }
         }
 
+        static byte[] Request(int iMsg, int iWParam, int iLParam)
+        {
+            return BitConverter.GetBytes(iMsg).Concat(BitConverter.GetBytes(iWParam)).Concat(BitConverter.GetBytes(iLParam)).ToArray();
+        }
+
         static int Send(int iMsg, int iWParam, int iLParam)
         {
-            byte[] request = BitConverter.GetBytes(iMsg).Concat(BitConverter.GetBytes(iWParam)).Concat(BitConverter.GetBytes(iLParam)).ToArray();
+            byte[] request = Request(iMsg, iWParam, iLParam);
             for (int iTry = 0; ; iTry++)
             {
                 try
@@ -122,7 +127,7 @@ namespace Tests
             // Module 6 is past the six presets: that connection is closed without a reply.
             using (TcpClient client = new TcpClient("127.0.0.1", 11000) { ReceiveTimeout = 5000 })
             {
-                byte[] request = BitConverter.GetBytes(MSG_SET_WDT).Concat(BitConverter.GetBytes(WDT_FIND)).Concat(BitConverter.GetBytes(6)).ToArray();
+                byte[] request = Request(MSG_SET_WDT, WDT_FIND, 6);
                 client.GetStream().Write(request, 0, request.Length);
                 Assert.Equal(0, client.GetStream().Read(new byte[4], 0, 4));
             }
