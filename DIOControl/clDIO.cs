@@ -28,7 +28,7 @@ namespace DIOControl
         public DIOJsonClass cljDIO;
         #endregion
 
-        #region DLL Has No Export In Mono
+        #region AIO.dll Function
         [System.Runtime.InteropServices.DllImport("AIO.dll", CharSet = System.Runtime.InteropServices.CharSet.Auto)]
         static extern string AIO_Version();
 
@@ -145,8 +145,7 @@ namespace DIOControl
                 }
                 else if (cljDIO.Device == eDevice.IT8528E)
                 {
-                    bool bResult = false;
-                    if (cljDIO.Device == eDevice.IT8528E) bResult = EC_GPIO_Find(IT8528E);
+                    bool bResult = EC_GPIO_Find(IT8528E);
                     if (bResult)
                     {
                         cljDIO.Address = sioIndex;
@@ -214,11 +213,10 @@ namespace DIOControl
             else if (cljDIO.Module == eModule.F81966Dx16_GP5GP6GP0) SioGPIO5X_Mode(iMode);
             else if (cljDIO.Module == eModule.F75111x16_GP1GP2GP3)
             {
-                int iModedata = 0;
                 // The upper nibble of GPIO1X carries D0~D3 and the lower nibble of GPIO2X carries
                 // D4~D7, so each half is merged into the register's existing value; for iMode 0xA5
                 // the 0x5 goes to GPIO1X bits 4~7 and the 0xA to GPIO2X bits 0~3.
-                iModedata = (F75111_GPIO1X_Get_Mode() & 0x0F) | (iMode & 0x0F) << 4;
+                int iModedata = (F75111_GPIO1X_Get_Mode() & 0x0F) | (iMode & 0x0F) << 4;
                 F75111_GPIO1X_Mode(iModedata);
                 iModedata = (F75111_GPIO2X_Get_Mode() & 0xF0) | (iMode & 0xF0) >> 4;
                 F75111_GPIO2X_Mode(iModedata);
@@ -245,8 +243,7 @@ namespace DIOControl
             }
             else if (cljDIO.Module == eModule.F75111x16_GP1GP2GP3)
             {
-                int iModedata = 0;
-                iModedata = (F75111_GPIO2X_Get_Mode() & 0x0F) | ((iMode & 0x0F) << 4);
+                int iModedata = (F75111_GPIO2X_Get_Mode() & 0x0F) | ((iMode & 0x0F) << 4);
                 F75111_GPIO2X_Mode(iModedata);
                 iModedata = (F75111_GPIO3X_Get_Mode() & 0xF0) | ((iMode & 0xF0) >> 4);
                 F75111_GPIO3X_Mode(iModedata);
@@ -280,11 +277,9 @@ namespace DIOControl
             else if (cljDIO.Module == eModule.F81966Dx16_GP5GP6GP0) SioGPIO5X_Data(iData);
             else if (cljDIO.Module == eModule.F75111x16_GP1GP2GP3)
             {
-                int iOutputdata = 0;
-
                 // Read-modify-write keeps the untouched nibble of each register, so a write never
                 // changes pins that belong to the other half.
-                iOutputdata = (F75111_GPIO1X_Get_Data() & 0x0F) | (iData & 0x0F) << 4;
+                int iOutputdata = (F75111_GPIO1X_Get_Data() & 0x0F) | (iData & 0x0F) << 4;
                 F75111_GPIO1X_Data(iOutputdata);
                 iOutputdata = (F75111_GPIO2X_Get_Data() & 0xF0) | (iData & 0xF0) >> 4;
                 F75111_GPIO2X_Data(iOutputdata);
@@ -301,21 +296,20 @@ namespace DIOControl
             else if (cljDIO.Module == eModule.F81966Dx32_GP8GP7_GP6GP5GP0_Isolation) SioGPIO8X_Data(iData);
             else if (cljDIO.Module == eModule.F81966Dx16_GP5GP6GP0)
             {
-                int iModedata = SioGPIO6X_GetSettingData() & 0xE0 | iData & 0x1F;
-                int iModedata2 = SioGPIO0X_GetSettingData() & 0x1F | iData & 0xE0;
+                int iOutputdata = SioGPIO6X_GetSettingData() & 0xE0 | iData & 0x1F;
+                int iOutputdata2 = SioGPIO0X_GetSettingData() & 0x1F | iData & 0xE0;
                 // Same bit 5 / bit 7 swap as DIO_Mode2 for this module, so output and direction
                 // bits stay lined up pin for pin.
-                iModedata2 = ((iModedata2 & 0x0080) >> 2) | ((iModedata2 & 0x0020) << 2) | (iModedata2 & 0x5F);
-                SioGPIO6X_Data(iModedata);
-                SioGPIO0X_Data(iModedata2);
+                iOutputdata2 = ((iOutputdata2 & 0x0080) >> 2) | ((iOutputdata2 & 0x0020) << 2) | (iOutputdata2 & 0x5F);
+                SioGPIO6X_Data(iOutputdata);
+                SioGPIO0X_Data(iOutputdata2);
             }
             else if (cljDIO.Module == eModule.F75111x16_GP1GP2GP3)
             {
-                int iModedata = 0;
-                iModedata = (F75111_GPIO2X_Get_Data() & 0x0F) | (iData & 0x0F) << 4;
-                F75111_GPIO2X_Data(iModedata);
-                iModedata = (F75111_GPIO3X_Get_Data() & 0xF0) | (iData & 0xF0) >> 4;
-                F75111_GPIO3X_Data(iModedata);
+                int iOutputdata = (F75111_GPIO2X_Get_Data() & 0x0F) | (iData & 0x0F) << 4;
+                F75111_GPIO2X_Data(iOutputdata);
+                iOutputdata = (F75111_GPIO3X_Get_Data() & 0xF0) | (iData & 0xF0) >> 4;
+                F75111_GPIO3X_Data(iOutputdata);
             }
         }
 
@@ -409,13 +403,11 @@ namespace DIOControl
 
         private bool F7511X_Find(int iChipID)
         {
-            int i;
-            i = SMB_ReadB(iSlaveAddress, 0x5A);
-            int i2 = i;
-            i = SMB_ReadB(iSlaveAddress, 0x5B);
+            int iHigh = SMB_ReadB(iSlaveAddress, 0x5A);
+            int iLow = SMB_ReadB(iSlaveAddress, 0x5B);
             // The ID is high byte from index 0x5A and low byte from 0x5B; 0x03 and 0x00 give
             // 0x0300.
-            if (((i2 << 8) + i) == iChipID) return true;
+            if (((iHigh << 8) + iLow) == iChipID) return true;
             return false;
         }
 
@@ -601,21 +593,21 @@ namespace DIOControl
             SetPortVal(sioIndex, 0x23);
 
             // 1. Read SIO chip vendor ID high byte
-            int i = GetPortVal(sioData);
-            int i2 = (i & 0xFF) << 8;
+            int iHigh = GetPortVal(sioData);
+            int iData = (iHigh & 0xFF) << 8;
 
             // 2. Read SIO chip vendor ID low byte
             SetPortVal(sioIndex, 0x24);
-            i = GetPortVal(sioData);
+            int iLow = GetPortVal(sioData);
             // Vendor ID is the high byte from register 0x23 and the low byte from 0x24; only the
             // low eight bits of each port read are used.
-            int i3 = i2 + (i & 0xFF);
+            int iVendorID = iData + (iLow & 0xFF);
 
             // Exit extended function mode
             SetPortVal(sioIndex, 0xAA);
 
             // Compare SIO vendor ID and SIO chip ID
-            if (i3 == FINTEK)
+            if (iVendorID == FINTEK)
             {
                 // SioChipID reopens and closes configuration mode itself, so it is called after
                 // the exit key above.
@@ -640,13 +632,13 @@ namespace DIOControl
             SetPortVal(sioIndex, 0x20);
 
             // 1. Read high byte value of SIO chip ID
-            int i = GetPortVal(sioData);
-            int i2 = (i & 0xFF) << 8;
+            int iHigh = GetPortVal(sioData);
+            int iData = (iHigh & 0xFF) << 8;
 
             // 2. Read low byte value of SIO chip ID
             SetPortVal(sioIndex, 0x21);
-            i = GetPortVal(sioData);
-            iChipID = i2 + (i & 0xFF);
+            int iLow = GetPortVal(sioData);
+            iChipID = iData + (iLow & 0xFF);
 
             // Exit extended function mode
             SetPortVal(sioIndex, 0xAA);
@@ -909,13 +901,13 @@ namespace DIOControl
             SetPortVal(sioIndex, 0x20);
 
             // 1. Read high byte value of SIO chip ID
-            int i = GetPortVal(sioData);
-            int i2 = (i & 0xFF) << 8;
+            int iHigh = GetPortVal(sioData);
+            int iData = (iHigh & 0xFF) << 8;
 
             // 2. Read low byte value of SIO chip ID
             SetPortVal(sioIndex, 0x21);
-            i = GetPortVal(sioData);
-            iChipID = i2 + (i & 0xFF);
+            int iLow = GetPortVal(sioData);
+            iChipID = iData + (iLow & 0xFF);
 
             // Exit extended function mode
             SetPortVal(sioIndex, 0xAA);
@@ -940,11 +932,9 @@ namespace DIOControl
 
         private UInt32 Process_6266_Command_Read(int iCommand)
         {
-            int iTemp;
-
             // The status read discards a stale output byte before the command is sent; the value
             // itself is unused.
-            iTemp = GetPortVal(0x66);
+            GetPortVal(0x66);
 
             SetPortVal(0x66, iCommand);
 
@@ -960,10 +950,8 @@ namespace DIOControl
 
         private UInt32 Process_6266_Command_Write(int iCommand, int iData)
         {
-            int iTemp;
-
             // 1. Read EC port to clear OBF status
-            iTemp = GetPortVal(0x66);
+            GetPortVal(0x66);
 
             // 2. Write Command
             SetPortVal(0x66, iCommand);
@@ -983,7 +971,7 @@ namespace DIOControl
             }
 
             // Failure path reads the status port once more before reporting 0xFFFFFFFF.
-            iTemp = GetPortVal(0x66);
+            GetPortVal(0x66);
             return 0xFFFFFFFF;
         }
 
