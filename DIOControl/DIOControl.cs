@@ -357,17 +357,11 @@ namespace DIOControl
          * F81966D
          * F71869ED
          * */
-        #region eDevice
-
-        #endregion
         /*eInterface = 
          * LPC
          * EC
          * SMbus
          */
-        #region eInterface
-
-        #endregion
 
         /*Auto = 
          * 1(true)
@@ -455,7 +449,7 @@ namespace DIOControl
                 cljF81966Dx16_GP5GP6GP0
             };
 
-            switch (FildConfigFile())
+            switch (FindConfigFile())
             {
                 case 0://none
                     Default();
@@ -485,7 +479,7 @@ namespace DIOControl
             InterfaceChange();
         }
 
-        private int FildConfigFile()
+        private int FindConfigFile()
         {
             if (File.Exists(sEncryptPath))
                 return 1;
