@@ -208,8 +208,7 @@ namespace WDTControl
             }
             // Avoids a doubled separator, e.g. "C:\cfg\" gives "C:\cfg\WDTConfig.json" and
             // "C:\cfg" gives the same.
-            string str = GetLastCode(strPath);
-            if (str == "\\")
+            if (GetLastCode(strPath) == "\\")
             {
                 sPath = strPath + "WDTConfig.json";
             }

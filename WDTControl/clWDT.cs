@@ -376,9 +376,7 @@ namespace WDTControl
 
         private Boolean F7511X_Find(int iChipID)
         {
-            int iHigh;
-
-            iHigh = SMB_ReadB(iSlaveAddress, 0x5a);
+            int iHigh = SMB_ReadB(iSlaveAddress, 0x5a);
             int iLow = SMB_ReadB(iSlaveAddress, 0x5b);
             // Combines two ID bytes, e.g. 0x03 and 0x00 give 0x0300.
             if (((iHigh << 8) + iLow) == iChipID)
@@ -448,20 +446,20 @@ namespace WDTControl
             // mode.
             SetPortVal(sioIndex, 0x87);
 
-            //  Step 1 : Read Device ID
+            //  Step 1 : Read Vendor ID
             SetPortVal(sioIndex, 0x23);
             int iHigh = GetPortVal(sioData);
             int iData = (iHigh & 0xFF) << 8;
 
             SetPortVal(sioIndex, 0x24);
             int iLow = GetPortVal(sioData);
-            int iDeviceID = iData + (iLow & 0xFF);
+            int iVendorID = iData + (iLow & 0xFF);
 
             //Exit MB PnP mode
             SetPortVal(sioIndex, 0xAA);
 
             // Reads the chip ID only after the vendor ID matches FINTEK.
-            if (iDeviceID == FINTEK && iChipID == SioChipID())
+            if (iVendorID == FINTEK && iChipID == SioChipID())
             {
                  return true;
             }
