@@ -42,7 +42,7 @@ namespace DIOQueue
 		public WDTControl.clWDT pWDT;
 		Thread mTcpThread;
 		int iWDTCount = 255;
-		int iWDTMoudle = 255;
+		int iWDTModule = 255;
 		int iDIOData1 = 255;
 		int iDIOData2 = 255;
 		int iDIOMode1 = 255;
@@ -55,23 +55,20 @@ namespace DIOQueue
 		}
 		private void Form1_Load(object sender, EventArgs e)
 		{
-			String sPath=String.Empty;
-			sPath = System.IO.Path.GetDirectoryName(Application.ExecutablePath);
+			String sPath = System.IO.Path.GetDirectoryName(Application.ExecutablePath);
 			pDIO = new DIOControl.clDIO();
 			clConfig = new DIOControl.ConfigClass(sPath);
 			pDIO.cljDIO = clConfig.cljDIO;
 			if(pDIO.DIO_Open()==false)
 			{
-				String str="DIO Can't support this device";
-				MessageBox.Show(str,"Error",MessageBoxButtons.OK);
+				MessageBox.Show("DIO Can't support this device","Error",MessageBoxButtons.OK);
 				Application.Exit();
 				return;
 			}
 			pWDT = new WDTControl.clWDT(GetConfigPath ());
 			if(pWDT.WDT_Open()==false)
 			{
-				String str="WDT Can't support this device";
-				MessageBox.Show(str,"Error",MessageBoxButtons.OK);
+				MessageBox.Show("WDT Can't support this device","Error",MessageBoxButtons.OK);
 				Application.Exit();
 				return;
 			}
@@ -104,8 +101,7 @@ namespace DIOQueue
 		}
 		protected override void WndProc(ref Message m)
 		{
-			Message  msg = m;
-			if(msg.Msg==MSG_CLOSE_APP)
+			if(m.Msg==MSG_CLOSE_APP)
 			{
 				Application.Exit();
 			}
@@ -319,8 +315,8 @@ namespace DIOQueue
 			switch(WParam)		
 			{			
 				case WDT_FIND:
-					iWDTMoudle = LParam;
-					iReturn = (pWDT.WDT_Find (iWDTMoudle)?1:0);
+					iWDTModule = LParam;
+					iReturn = (pWDT.WDT_Find (iWDTModule)?1:0);
 					break;
 				case WDT_START:
 					iWDTCount = LParam ;
