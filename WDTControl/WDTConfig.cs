@@ -269,12 +269,7 @@ namespace WDTControl
                     UseDefaultConfig();
                 }
             }
-            catch (FileNotFoundException ex)
-            {
-                ex.ToString();
-                UseDefaultConfig();
-            }
-            catch (JsonException ex)
+            catch (Exception ex) when (ex is FileNotFoundException || ex is JsonException)
             {
                 ex.ToString();
                 UseDefaultConfig();
